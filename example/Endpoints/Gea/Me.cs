@@ -21,13 +21,10 @@ public class Me(IGeaIdentifiedUser user) : EndpointBase
     [ApiDocsTag("GEA")]
     public IActionResult HandleAsync()
     {
-        // Campaigns and orders are read first: an account identity with no account row throws there.
-        var answer = new { user.Id, user.DeviceId, user.CustomersId, user.GestoCampaignsId, user.OrdersId };
-
-        // Only an account identity has a YardAccount.
+        // Only an account identity has a YardAccount; an account with no row still fails on its campaigns.
         YardAccount? account = null;
         try { account = user.YardAccount; } catch (InvalidOperationException) { }
 
-        return Ok(new { answer.Id, Account = account, answer.DeviceId, answer.CustomersId, answer.GestoCampaignsId, answer.OrdersId });
+        return Ok(new { user.Id, Account = account, user.DeviceId, user.CustomersId, user.GestoCampaignsId, user.OrdersId });
     }
 }
