@@ -109,8 +109,8 @@ private YardAccount? LoadAccount()
 private int LoadDeviceId()
 {
     // 0 means no device. It is returned for non-device identities, and also when no Imei equals
-    // the token username, because First throws on an empty result and the catch turns that, or any
-    // other query failure, into 0.
+    // the token username, because First throws on an empty result and the catch turns that into 0.
+    // Any other query failure, such as a lost connection, is thrown to the caller.
     if (!_geaIdentityUser.IsAuthenticated || IdentityType != IdentityType.Device) { return 0; }
 
     try
@@ -122,7 +122,7 @@ private int LoadDeviceId()
                .Select(d => d.Id)
                .First();
     }
-    catch
+    catch (InvalidOperationException)
     {
         return 0;
     }
