@@ -38,7 +38,6 @@ using Aldavo.Labs.Infrastructure.Web.Enums;
 using Aldavo.Labs.Infrastructure.Web.Models;
 using Aldavo.Labs.Services.Serializer.JsonSerializer;
 using Aldavo.Labs.Services.Serializer.JsonSerializer.Options;
-using JwtApplicationUserType = Aldavo.Labs.Infrastructure.Web.Authentication.Models.JwtApplicationUserType;
 
 namespace Aldavo.Labs.Infrastructure.Web.Builder;
 
