@@ -54,9 +54,8 @@ public partial class InfrastructureBuilder
         // The result is rebuilt on each call: AddJsonSerializer and the MVC JSON setup each call
         // it. A supplied object is therefore passed through the callback more than once, so the
         // callback has to tolerate repeated runs on the same instance.
-        JsonSerializerServiceOptions settingsBase     = _jsonSerializerServiceOptions     ?? new JsonSerializerServiceOptions();
-        Action<JsonSerializerServiceOptions>? callback = _configureJsonSerializerServiceOptions;
-        callback?.Invoke(settingsBase);
+        JsonSerializerServiceOptions settingsBase = _jsonSerializerServiceOptions ?? new JsonSerializerServiceOptions();
+        _configureJsonSerializerServiceOptions?.Invoke(settingsBase);
         return settingsBase;
     }
 

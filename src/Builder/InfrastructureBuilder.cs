@@ -76,9 +76,8 @@ public partial class InfrastructureBuilder
     {
         // The callback runs on whichever instance is chosen here, so both overloads can be
         // combined.
-        ApiDocsSettings settingsBase     = _apiDocsSettings     ?? new ApiDocsSettings();
-        Action<ApiDocsSettings>? callback = _configureApiDocs;
-        callback?.Invoke(settingsBase);
+        ApiDocsSettings settingsBase = _apiDocsSettings ?? new ApiDocsSettings();
+        _configureApiDocs?.Invoke(settingsBase);
         return settingsBase;
     }
     
