@@ -65,7 +65,7 @@ public Task InitializeAsync(HttpContext context, CancellationToken cancellationT
     return Task.CompletedTask;
 }
 
-#region ISessionUser Implementation
+#region IApplicationUser Implementation
 public bool IsAuthenticated => _geaIdentityUser.IsAuthenticated;
 /// <summary>
 /// Unauthenticated callers get Guid.Empty rather than an exception.
@@ -73,7 +73,7 @@ public bool IsAuthenticated => _geaIdentityUser.IsAuthenticated;
 public Guid Id              => IsAuthenticated ? _geaIdentityUser.User.Id : Guid.Empty;
 #endregion
 
-#region IUser Implementation
+#region IGeaIdentifiedUser Implementation
 /// <summary>
 /// Throws instead of returning null when the identity is not an account, or when no account row
 /// matches its email.
@@ -169,7 +169,7 @@ private IEnumerable<int> LoadGestoCampaignsId()
     switch (IdentityType)
     {
         case IdentityType.Anonymous:
-            return System.Array.Empty<int>();
+            return Array.Empty<int>();
 
         case IdentityType.Customer:
             return _geaIdentityUser.GestoCampaignsId;
@@ -209,7 +209,7 @@ private IEnumerable<int> LoadOrdersId()
     switch (IdentityType)
     {
         case IdentityType.Anonymous:
-            return System.Array.Empty<int>();
+            return Array.Empty<int>();
 
         case IdentityType.Customer:
             return _geaIdentityUser.OrdersId;
