@@ -26,7 +26,7 @@ public static class Startup
             name,
             options =>
             {
-                // Inlet schema name
+                // Set the scheme name
                 options.SchemaName = name;
 
                 // Runs after SchemaName is set, so the callback can overwrite it. The whole lambda
